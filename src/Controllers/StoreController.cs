@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Web.Http;
+using OKPlatform.Domain;
+using OKPlatform.Domain.Entity;
+namespace OKPlatform.Controllers
+{
+    public class StoreController : ApiController
+    {
+        public IEnumerable<string> Get()
+        {
+            return new string[] { "value1", "value2" };
+        }
+
+        public string Get(int id)
+        {
+            return "value";
+        }
+
+        public void Post([FromBody]string value)
+        {
+        }
+
+        public void Put(int id, [FromBody]string value)
+        {
+        }
+
+        public void Delete(int id)
+        {
+        }
+    }
+}
