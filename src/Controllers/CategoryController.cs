@@ -67,6 +67,7 @@ namespace OKPlatform.Controllers
         public void Delete(int id)
         {
             string cmdText = "delete from " + GlobalConfig.CategoryTb + " where id=" + id;
+            DBHelper.ExecuteNonQuery(string.Empty, cmdText);
         }
     }
 

@@ -6,7 +6,6 @@ using OKPlatform.Domain;
 using OKPlatform.Domain.Entity;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
-using OKPlatform.Domain.DBHelper;
 using System.Web.Http;
 
 namespace OKPlatform.Controllers

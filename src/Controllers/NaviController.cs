@@ -34,7 +34,7 @@ namespace OKPlatform.Controllers
             }
             Navi navi = new Navi()
             {
-                StoreId=1,
+                StoreId=storeid,
                 Navis = nvis
             };
             return JsonConvert.SerializeObject(navi);
@@ -55,16 +55,27 @@ namespace OKPlatform.Controllers
             return navitem;
         }
 
+        [Route("api/Navi")]
         public void Post([FromBody]Navi navitems)
         {
+            string strSql = "insert into " + GlobalConfig.NaviTb + " (store_id, name, pic_name) values (@storeid, @name, @picname)";
+            foreach (Navitem item in navitems.Navis)
+            {
+                DBHelper.ExecuteNonQuery(null, strSql, new SqlParameter[] { new SqlParameter("@storeid", navitems.StoreId), new SqlParameter("@name", item.name), new SqlParameter("@picname", item.picname) });
+            }
         }
 
+        [Route("api/Navi/{id}")]
         public void Put(int id, [FromBody]Navitem navitem)
         {
+            string strSql = "update " + GlobalConfig.NaviTb + " set name=@name, pic_name=@picname where id=@id";
+            DBHelper.ExecuteNonQuery(null, strSql, new SqlParameter[] { new SqlParameter("@name", navitem.name), new SqlParameter("@picname", navitem.picname), new SqlParameter("@id", id) });
         }
 
+        [Route("api/Navi/{id}")]
         public void Delete(int id)
         {
+            DBHelper.ExecuteNonQuery(null, "delete from " + GlobalConfig.NaviTb + " where id=@id", new SqlParameter[] { new SqlParameter("@id", id) });
         }
     }
 }
