@@ -6,9 +6,10 @@ cd "$(dirname "$0")"
 mode=${1:-}
 [ "$mode" = test ] || [ "$mode" = start ] || { echo "usage: bash run.sh test|start" >&2; exit 2; }
 
-if ! command -v mono >/dev/null || ! command -v mariadbd >/dev/null || ! command -v nginx >/dev/null || ! command -v fastcgi-mono-server4 >/dev/null; then
+packages="mono-complete mariadb-server nginx-light mono-fastcgi-server4"
+if ! dpkg -s $packages >/dev/null 2>&1; then
   apt-get update -qq
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete mariadb-server nginx-light mono-fastcgi-server4 >/dev/null
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $packages >/dev/null
 fi
 
 mysqladmin ping >/dev/null 2>&1 || service mariadb start
@@ -23,6 +24,7 @@ fi
 dotnet build -nologo -v q stubs/WxApi/WxApi.csproj
 if ! (exec 3<>/dev/tcp/127.0.0.1/8090) 2>/dev/null; then
   setsid mono stubs/WxApi/bin/WxApi.exe 8090 >/tmp/okmall-wxapi.log 2>&1 < /dev/null &
+  for i in $(seq 30); do (exec 3<>/dev/tcp/127.0.0.1/8090) 2>/dev/null && break; sleep 1; done
 fi
 
 if [ "$mode" = test ]; then
