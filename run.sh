@@ -13,6 +13,8 @@ if ! dpkg -s $packages >/dev/null 2>&1; then
 fi
 
 mysqladmin ping >/dev/null 2>&1 || service mariadb start
+# string literals as in SQL Server: a backslash is a plain character (the site writes some values as '...' literals)
+mysql -e "SET GLOBAL sql_mode = CONCAT(@@GLOBAL.sql_mode, ',NO_BACKSLASH_ESCAPES')"
 db=okmall
 [ "$mode" = test ] && db=okmall_test
 mysql -e "CREATE DATABASE IF NOT EXISTS $db; CREATE USER IF NOT EXISTS 'okmall'@'localhost' IDENTIFIED BY 'okmall'; GRANT ALL ON $db.* TO 'okmall'@'localhost';"

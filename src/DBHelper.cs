@@ -122,7 +122,7 @@ namespace OKPlatform
 
             string strCon =
  "select top " + pageSize + " * from " + tbName +
- " where " + strSort + ">=" +
+ " " + strWhere + (string.IsNullOrEmpty(strWhere) ? " where " : " and ") + strSort + ">=" +
  "(select max(" + strSort + ") from" +
  "(select top((" + pageIndex + " - 1) * " + pageSize + " + 1) " + strSort + " from " + tbName + " " + strWhere + " order by  " + strSort + " asc) " +
  "temp_max_ids" +
@@ -148,7 +148,7 @@ namespace OKPlatform
             string strCon =
  "select top " + pageSize +" *,  (select count(*) from okmallsys_order_comment where goods_id="+tbName+ ".id) as comment_num "+
  " from " + tbName +
- " where " + strSort + ">=" +
+ " " + strWhere + (string.IsNullOrEmpty(strWhere) ? " where " : " and ") + strSort + ">=" +
  "(select max(" + strSort + ") from" +
  "(select top((" + pageIndex + " - 1) * " + pageSize + " + 1) " + strSort + " from " + tbName + " " + strWhere + " order by  " + strSort + " asc) " +
  "temp_max_ids" +
@@ -195,7 +195,7 @@ namespace OKPlatform
                 }
             } catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {
@@ -222,7 +222,7 @@ namespace OKPlatform
                     cmd.CommandType = CommandType.StoredProcedure;
                     foreach (SqlParameter sqlParameter in paras)
                     {
-                        if (sqlParameter.Direction == ParameterDirection.InputOutput || sqlParameter.Value == null)
+                        if (sqlParameter.Value == null)
                         {
                             sqlParameter.Value = DBNull.Value;
                         }
@@ -235,6 +235,7 @@ namespace OKPlatform
                 catch (Exception ex)
                 {
                     System.Diagnostics.Trace.WriteLine(ex.Message);
+                    throw;
                 }
                 finally
                 {

@@ -1,6 +1,8 @@
 using System;
+using System.Data;
 using System.Linq;
 using System.Net.Http;
+using MySqlConnector;
 using Xunit;
 
 namespace OKPlatform.Tests
@@ -62,6 +64,7 @@ namespace OKPlatform.Tests
             Assert.Equal("sweet", (string)info["comment"]["comments"][0]["content"]);
             Assert.Equal(new[] { "h1.png", "h2.png" }, info["pics"].Select(p => (string)p["picurl"]));
             Assert.Equal("get good info fail", (string)Site.Get("api/Goods?id=999999")["msg"]);
+            Assert.Throws<MySqlException>(() => DBHelper.ExecuteSP(null, "", "GoodsInfoGetMissing", new[] { new MySqlParameter("@GoodsID", id) }));
         }
 
         [Fact]
@@ -135,6 +138,9 @@ namespace OKPlatform.Tests
             Assert.Equal("delete fail", (string)Site.Post("api/user/shopaddress/delete?id=" + theirs + "&token=address-delete")["msg"]);
             Assert.Equal("delete success", (string)Site.Post("api/user/shopaddress/delete?id=" + mine + "&token=address-delete")["msg"]);
             Assert.Equal(1L, Site.Sql("select count(*) from okmall_address where id in (@p0, @p1)", mine, theirs));
+            Assert.Throws<MySqlException>(() => DBHelper.ExecuteSPNoQuery(null, "DeleteUserAddressMissing", new[] { new MySqlParameter("@ID", theirs) }));
+            var id = new MySqlParameter("@ID", theirs) { Direction = ParameterDirection.InputOutput };
+            Assert.Equal(1, DBHelper.ExecuteSPNoQuery(null, "DeleteUserAddress", new[] { id, new MySqlParameter("@Token", "address-other") }));
         }
     }
 }

@@ -77,6 +77,7 @@ namespace OKPlatform.Tests
             long id = Convert.ToInt64(Site.Sql("insert into okmall_navi (store_id, name, pic_name) values (107, 'Cart', 'cart.png')"));
 
             Assert.Contains("\"name\":\"Cart\"", Site.Text("api/Navi/" + id));
+            Assert.Equal("null", Site.Text("api/Navi/999999"));
         }
 
         [Fact]

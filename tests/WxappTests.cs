@@ -84,6 +84,7 @@ namespace OKPlatform.Tests
             Assert.Equal(5, (int)Login("rekey.2")["code"]);
             Assert.Equal(SessionKey("rekey.2"), Site.Sql("select auth_key from okmall_user where wechat_open_id='rekey'"));
             Assert.Equal(6, (int)Login("nobody")["code"]);
+            Assert.Equal("login fail", (string)Site.Post("api/user/wxapp/login", new { Type = 1, Code = "rekey" })["msg"]);
         }
 
         [Fact]
@@ -91,8 +92,10 @@ namespace OKPlatform.Tests
         {
             Register("update");
 
-            Assert.Equal("Update successful", (string)Site.Post("api/user/wxapp/update", UserForm("update", "Anna"))["msg"]);
-            Assert.Equal("Anna", Site.Sql("select nickname from okmall_user where wechat_open_id='update'"));
+            Assert.Equal("Update successful", (string)Site.Post("api/user/wxapp/update", UserForm("update", "Ann\\"))["msg"]);
+            Assert.Equal("Ann\\", Site.Sql("select nickname from okmall_user where wechat_open_id='update'"));
+            Assert.Equal("Illegal User Information", (string)Site.Post("api/user/wxapp/update", UserForm("update", "Anna", "bad"))["msg"]);
+            Assert.Equal(6, (int)Site.Post("api/user/wxapp/update", UserForm("nobody", "Anna"))["code"]);
         }
 
         [Fact]

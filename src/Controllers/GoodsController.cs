@@ -58,6 +58,7 @@ namespace OKPlatform.Controllers
             if (dt.Rows.Count > 0)
             {
                 goodsattrinfo goodsInfo = new goodsattrinfo(goodsId, dt.Rows[0]["attr"].ToString());
+                if (typeId < 0 || typeId >= goodsInfo.goodsattrs.Length) return strPrice;
                 strPrice = JsonConvert.SerializeObject(new goodsPrice {
                     goodsId = goodsId,
                     typeId = typeId,
@@ -266,7 +267,7 @@ namespace OKPlatform.Controllers
                     if (coupons != null && coupons.Length>0)
                     {
                         okresponse.code = RespneCode.success;
-                        okresponse.count = 1;
+                        okresponse.count = coupons.Length;
                         okresponse.data = coupons;
                         okresponse.msg = "get success";
                     }

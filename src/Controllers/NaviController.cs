@@ -46,6 +46,7 @@ namespace OKPlatform.Controllers
         {
             string strSql = "select * from " + GlobalConfig.NaviTb + " where id=" + id;
             DataTable dt = DBHelper.GetDataTable(null, strSql);
+            if (dt.Rows.Count == 0) return null;
             Navitem navitem = new Navitem();
             {
                 navitem.id = Convert.ToInt32(dt.Rows[0]["id"]);

@@ -145,6 +145,13 @@ namespace OKPlatform.Controllers
                 }
 
             }
+            else
+            {
+                okresponse.code = RespneCode.FAIL;
+                okresponse.count = 0;
+                okresponse.data = null;
+                okresponse.msg = "login fail";
+            }
             return JsonConvert.SerializeObject(okresponse);
         }
 
@@ -202,6 +209,20 @@ namespace OKPlatform.Controllers
                             okresponse.msg = "Update fail";
                         }
                     }
+                    else
+                    {
+                        okresponse.code = RespneCode.UNBIND_USER;
+                        okresponse.count = 0;
+                        okresponse.data = null;
+                        okresponse.msg = "Update fail";
+                    }
+                }
+                else
+                {
+                    okresponse.code = RespneCode.CONNECT_FAIL;
+                    okresponse.count = 0;
+                    okresponse.data = null;
+                    okresponse.msg = "Illegal User Information";
                 }
             }
             return JsonConvert.SerializeObject(okresponse);
