@@ -23,8 +23,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string GetBannerList(string Type, string StoreId)
         {
-            string strError = string.Empty;
-
             OKResponse res = new OKResponse();
 
             if (Type == "app") {

@@ -18,8 +18,6 @@ namespace OKPlatform.Controllers
         [Route("api/Category/list")]
         [HttpGet]
         public string GetCategoryList(string storeid) {
-            string strError = string.Empty;
-
             OKResponse res = new OKResponse();
 
             //获取类目信息         

@@ -24,8 +24,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string GetMallName(string key,string AppId)
         {
-            string strError = string.Empty;
-
             OKResponse res = new OKResponse();
 
             object resultValue = "";

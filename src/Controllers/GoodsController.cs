@@ -16,7 +16,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string Getlist(int storeid, int catid, int page,int pageSize)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             OkDBHandle okhandle = new OkDBHandle();
             
@@ -75,7 +74,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string Get(int id)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             {
                 // set params
@@ -135,7 +133,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string GetHotGoods(int StoreId)
         {
-            string message = string.Empty;
             OkDBHandle okhandle = new OkDBHandle();
             {
                 OKResponse okresponse = new OKResponse();
@@ -162,7 +159,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string GetCouponsList(int StoreId)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             OkDBHandle okhandle = new OkDBHandle();
             StoreCoupon[] CouponList = okhandle.GetCouponList(StoreId);
@@ -187,7 +183,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string GetCouponsDetail(int id)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             OkDBHandle okhandle = new OkDBHandle();
             StoreCoupon coupons = okhandle.GetCouponsDetail(id);
@@ -217,7 +212,6 @@ namespace OKPlatform.Controllers
         [HttpPost]
         public string CouponFetch([FromBody]object value)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             if (value!=null)
             {
@@ -257,7 +251,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string GetMyCoupons(string token, int status)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             {
                 if (token != null)

@@ -57,7 +57,6 @@ namespace OKPlatform.Controllers
         public string GetUserAddDefult(string token)
         {
             OKResponse okresponse = new OKResponse();
-            string msg = string.Empty;
             OkDBHandle okhandle = new OkDBHandle();
             {
                 Address[] userAddress = okhandle.GetUserAddress(token, 1);
@@ -87,7 +86,6 @@ namespace OKPlatform.Controllers
         public string GetAddress(string token)
         {
             OKResponse okresponse = new OKResponse();
-            string msg = string.Empty;
             OkDBHandle okhandle = new OkDBHandle();
             {
                 Address[] userAddress = okhandle.GetUserAddress(token,2);
@@ -113,7 +111,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string GetDetail(string token)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             {
                 string safeToken = (token ?? string.Empty).Replace("'", "''");
@@ -142,7 +139,6 @@ namespace OKPlatform.Controllers
         [HttpPost]
         public string DeleteUserAddress(int id, string token)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             {
                 OkDBHandle okhandle = new OkDBHandle();

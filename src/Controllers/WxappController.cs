@@ -21,7 +21,6 @@ namespace OKPlatform.Controllers
         [HttpPost]
         public string UserRegister(object value)
         {
-            string msg = string.Empty;
             OKResponse okresponse = new OKResponse();
             {
                 WxLoginUserInfo logInfo = JsonConvert.DeserializeObject<WxLoginUserInfo>(value.ToString());
@@ -67,7 +66,6 @@ namespace OKPlatform.Controllers
         [HttpPost]
         public string Userlogin(object value)
         {
-            string msg = string.Empty;
             OKResponse okresponse = new OKResponse();
             string wxToekn = string.Empty;
             WxappLoginInfo wxloginForm = JsonConvert.DeserializeObject<WxappLoginInfo>(value.ToString());
@@ -164,7 +162,6 @@ namespace OKPlatform.Controllers
         [HttpPost]
         public string UserInfoUpdate(object value)
         {
-            string msg = string.Empty;
             OKResponse okresponse = new OKResponse();
             {
                 WxLoginUserInfo logInfo = JsonConvert.DeserializeObject<WxLoginUserInfo>(value.ToString());
@@ -238,7 +235,6 @@ namespace OKPlatform.Controllers
         [HttpGet]
         public string CheckToken(string token)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             OkDBHandle okhandle = new OkDBHandle();
             DataTable dt = okhandle.GetUserLoginInfo(token);
@@ -276,7 +272,6 @@ namespace OKPlatform.Controllers
         [HttpPost]
         public string BindMobile(object value)
         {
-            string message = string.Empty;
             OKResponse okresponse = new OKResponse();
             {
                 if (value == null)
