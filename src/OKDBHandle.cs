@@ -59,21 +59,21 @@ namespace OKPlatform
 
         public StoreBanner[] GetStoreBannersByStoreId(int StoreId)
         {
-            StoreBanner[] stoerBannre = null;
+            StoreBanner[] storeBanners = null;
             string strCommand = "select * from " + GlobalConfig.StoreBannerTb + " where store_id=" + StoreId;
 
             DataTable table = DBHelper.GetDataTable(null, strCommand);
             if (table.Rows.Count > 0)
             {
-                stoerBannre = new StoreBanner[table.Rows.Count];
+                storeBanners = new StoreBanner[table.Rows.Count];
                 for (int i = 0; i < table.Rows.Count; i++)
                 {
                     StoreBanner banner = new StoreBanner(table.Rows[i]);
-                    stoerBannre[i] = banner;
+                    storeBanners[i] = banner;
                 }
             }
 
-            return stoerBannre;
+            return storeBanners;
         }
 
         public int GetStoreIDByAppId(String appId)
@@ -422,25 +422,25 @@ namespace OKPlatform
             return Coupon;
         }
 
-        public int FetchCoupons(int ID, string toekn)
+        public int FetchCoupons(int ID, string token)
         {
             SqlParameter[] paras = new SqlParameter[]
             {
                 new SqlParameter ("@ID",ID),
-                new SqlParameter ("@Token",toekn)
+                new SqlParameter ("@Token",token)
             };
 
             return DBHelper.ExecuteSPNoQuery(null, "UserCouponInsertByToken", paras);
 
         }
 
-        public StoreCoupon[] GetUserCoupons(string toekn, int Status)
+        public StoreCoupon[] GetUserCoupons(string token, int Status)
         {
             StoreCoupon[] couponsByStatus = null;
            
             SqlParameter[] paras = new SqlParameter[]
            {
-                new SqlParameter ("@Token",toekn),
+                new SqlParameter ("@Token",token),
                 new SqlParameter ("@Status",Status)
 
            };

@@ -37,7 +37,7 @@ namespace OKPlatform.Common
         /// <summary>
         /// signature = sha1(rawData + session_key)
         /// </summary>
-        public bool VaildateUserInfo(WxLoginUserInfo loginInfo, WxOpenIdAndSessionKey sessionKey)
+        public bool ValidateUserInfo(WxLoginUserInfo loginInfo, WxOpenIdAndSessionKey sessionKey)
         {
             using (SHA1 sha1 = SHA1.Create())
             {

@@ -22,16 +22,16 @@ namespace OKPlatform.Controllers
 
             //获取类目信息         
             OkDBHandle okDB = new OkDBHandle();
-            DataTable strData = okDB.GetCategoryList(storeid);
+            DataTable dtCategory = okDB.GetCategoryList(storeid);
 
             //检查返回结果
-            if (strData != null && strData.Rows.Count > 0)
+            if (dtCategory != null && dtCategory.Rows.Count > 0)
             {
-                OKPlatform.Domain.Entity.StoreCategory[] catData = new OKPlatform.Domain.Entity.StoreCategory[strData.Rows.Count];
+                OKPlatform.Domain.Entity.StoreCategory[] catData = new OKPlatform.Domain.Entity.StoreCategory[dtCategory.Rows.Count];
 
-                for (int i = 0; i < strData.Rows.Count; i++)
+                for (int i = 0; i < dtCategory.Rows.Count; i++)
                 {
-                    DataRow row = strData.Rows[i];
+                    DataRow row = dtCategory.Rows[i];
                     OKPlatform.Domain.Entity.StoreCategory catInfo = new OKPlatform.Domain.Entity.StoreCategory();
                     catInfo.id = Convert.ToInt32(row["id"]);
                     catInfo.name = row["name"].ToString();

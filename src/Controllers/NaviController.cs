@@ -14,15 +14,15 @@ namespace OKPlatform.Controllers
         /// <summary>
         /// 获取导航列表
         /// </summary>
-        /// <returns>The nvis.</returns>
+        /// <returns>The navis.</returns>
         /// <param name="storeid">Storeid.</param>
         [Route("api/Navi")]
         [HttpGet]
-        public string GetNvis(int storeid)
+        public string GetNavis(int storeid)
         {
             string strSql = "select * from " + GlobalConfig.NaviTb + " where store_id="+ storeid;
             DataTable dt = DBHelper.GetDataTable(null, strSql);
-            Navitem[] nvis = new Navitem[dt.Rows.Count];
+            Navitem[] navis = new Navitem[dt.Rows.Count];
             for (int i = 0; i < dt.Rows.Count;i++)
             {
                 DataRow row = dt.Rows[i];
@@ -30,12 +30,12 @@ namespace OKPlatform.Controllers
                 item.id = Convert.ToInt32(row["id"]);
                 item.name = row["name"].ToString();
                 item.picname = row["pic_name"].ToString();
-                nvis[i] = item;
+                navis[i] = item;
             }
             Navi navi = new Navi()
             {
                 StoreId=storeid,
-                Navis = nvis
+                Navis = navis
             };
             return JsonConvert.SerializeObject(navi);
         }

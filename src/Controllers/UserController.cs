@@ -54,7 +54,7 @@ namespace OKPlatform.Controllers
         }
         [Route("api/user/shopaddress/default")]
         [HttpGet]
-        public string GetUserAddDefult(string token)
+        public string GetUserAddressDefault(string token)
         {
             OKResponse okresponse = new OKResponse();
             OkDBHandle okhandle = new OkDBHandle();

@@ -25,13 +25,13 @@ namespace OKPlatform.Controllers
             {
                 WxLoginUserInfo logInfo = JsonConvert.DeserializeObject<WxLoginUserInfo>(value.ToString());
                 WxAppDecrypt wxAppDecrypt = new WxAppDecrypt(GlobalConfig.AppId, GlobalConfig.AppSecret);
-                WxOpenIdAndSessionKey wxSessionKetOpenId = wxAppDecrypt.GetOpenIdAndSessionKeyObj(logInfo.code);
-                if (wxAppDecrypt.VaildateUserInfo(logInfo, wxSessionKetOpenId))
+                WxOpenIdAndSessionKey wxSessionKeyOpenId = wxAppDecrypt.GetOpenIdAndSessionKeyObj(logInfo.code);
+                if (wxAppDecrypt.ValidateUserInfo(logInfo, wxSessionKeyOpenId))
                 {
-                    UserInfo result = wxAppDecrypt.DecryptGetUserInfo(logInfo.encryptedData, logInfo.iv, wxSessionKetOpenId.session_key);
+                    UserInfo result = wxAppDecrypt.DecryptGetUserInfo(logInfo.encryptedData, logInfo.iv, wxSessionKeyOpenId.session_key);
                     WxAccessToken wxToken = wxAppDecrypt.GetAccessToken(logInfo.code);
                     OkDBHandle okhandle = new OkDBHandle();
-                    if (okhandle.RegisterUser(result, wxSessionKetOpenId, wxToken) > 0)
+                    if (okhandle.RegisterUser(result, wxSessionKeyOpenId, wxToken) > 0)
                     {
                         okresponse.code = RespneCode.success;
                         okresponse.count = 1;
@@ -67,21 +67,21 @@ namespace OKPlatform.Controllers
         public string Userlogin(object value)
         {
             OKResponse okresponse = new OKResponse();
-            string wxToekn = string.Empty;
+            string wxToken = string.Empty;
             WxappLoginInfo wxloginForm = JsonConvert.DeserializeObject<WxappLoginInfo>(value.ToString());
             WxAppDecrypt wxAppDecrypt = new WxAppDecrypt(GlobalConfig.AppId, GlobalConfig.AppSecret);
             if (wxloginForm.Type == 2)
             {
-                WxOpenIdAndSessionKey wxSessionKetOpenId = wxAppDecrypt.GetOpenIdAndSessionKeyObj(wxloginForm.Code);
+                WxOpenIdAndSessionKey wxSessionKeyOpenId = wxAppDecrypt.GetOpenIdAndSessionKeyObj(wxloginForm.Code);
                 OkDBHandle okhandle = new OkDBHandle();
-                WxUser user = okhandle.GetUserInfoByOpenId(wxSessionKetOpenId.openid);
+                WxUser user = okhandle.GetUserInfoByOpenId(wxSessionKeyOpenId.openid);
                 if (user != null)
                 {
-                    if (user.AuthKey != wxSessionKetOpenId.session_key)//sessionkey变更
+                    if (user.AuthKey != wxSessionKeyOpenId.session_key)//sessionkey变更
                     {
-                        if (okhandle.UpdateUserSessionkey(user.Id, wxSessionKetOpenId.session_key) > 0)
+                        if (okhandle.UpdateUserSessionkey(user.Id, wxSessionKeyOpenId.session_key) > 0)
                         {
-                            user.AuthKey = wxSessionKetOpenId.session_key;
+                            user.AuthKey = wxSessionKeyOpenId.session_key;
                         }
                         okresponse.code = RespneCode.NEED_UPDATE;
                         okresponse.count = 0;
@@ -95,12 +95,12 @@ namespace OKPlatform.Controllers
                         {
 
                             RandomOperate rom = new RandomOperate();
-                            wxToekn = rom.GetRandomCode(GlobalConfig.allChar, GlobalConfig.TokenLen);
-                            if (okhandle.InsertIntoLoginTb(user, wxToekn) > 0)
+                            wxToken = rom.GetRandomCode(GlobalConfig.allChar, GlobalConfig.TokenLen);
+                            if (okhandle.InsertIntoLoginTb(user, wxToken) > 0)
                             {
                                 okresponse.code = RespneCode.success;
                                 okresponse.count = 3;
-                                var wxloginInfo = new { token = wxToekn, openId = wxSessionKetOpenId.openid, unionId = user.WxUnionId, UserInfo = user };
+                                var wxloginInfo = new { token = wxToken, openId = wxSessionKeyOpenId.openid, unionId = user.WxUnionId, UserInfo = user };
                                 okresponse.data = wxloginInfo;
                                 okresponse.msg = "login success";
                             }
@@ -117,10 +117,10 @@ namespace OKPlatform.Controllers
                             DataTable tokenDataTb = okhandle.GetUserLoginInfo(user.Id, user.StoreId);
                             if (tokenDataTb != null && tokenDataTb.Rows.Count > 0)
                             {
-                                wxToekn = tokenDataTb.Rows[0]["token"].ToString();
+                                wxToken = tokenDataTb.Rows[0]["token"].ToString();
                                 okresponse.code = RespneCode.success;
                                 okresponse.count = 3;
-                                var wxloginInfo = new { token = wxToekn, openId = wxSessionKetOpenId.openid, unionId = user.WxUnionId, UserInfo = user };
+                                var wxloginInfo = new { token = wxToken, openId = wxSessionKeyOpenId.openid, unionId = user.WxUnionId, UserInfo = user };
                                 okresponse.data = wxloginInfo;
                                 okresponse.msg = "login success";
                             }
@@ -166,12 +166,12 @@ namespace OKPlatform.Controllers
             {
                 WxLoginUserInfo logInfo = JsonConvert.DeserializeObject<WxLoginUserInfo>(value.ToString());
                 WxAppDecrypt wxappUtl = new WxAppDecrypt(GlobalConfig.AppId, GlobalConfig.AppSecret);
-                WxOpenIdAndSessionKey wxSessionKetOpenId = wxappUtl.GetOpenIdAndSessionKeyObj(logInfo.code);
-                if (wxappUtl.VaildateUserInfo(logInfo, wxSessionKetOpenId))
+                WxOpenIdAndSessionKey wxSessionKeyOpenId = wxappUtl.GetOpenIdAndSessionKeyObj(logInfo.code);
+                if (wxappUtl.ValidateUserInfo(logInfo, wxSessionKeyOpenId))
                 {
-                    UserInfo result = wxappUtl.DecryptGetUserInfo(logInfo.encryptedData, logInfo.iv, wxSessionKetOpenId.session_key);
+                    UserInfo result = wxappUtl.DecryptGetUserInfo(logInfo.encryptedData, logInfo.iv, wxSessionKeyOpenId.session_key);
                     OkDBHandle okhandle = new OkDBHandle();
-                    WxUser user = okhandle.GetUserInfoByOpenId(wxSessionKetOpenId.openid);
+                    WxUser user = okhandle.GetUserInfoByOpenId(wxSessionKeyOpenId.openid);
                     if (user != null)
                     {
                         ArrayList cols = new ArrayList();
