@@ -40,8 +40,7 @@ namespace OKPlatform
                 }
                 SqlCommand command = GetSqlCommand(SQLQuery);
                 command.Connection = con;
-                int i = command.ExecuteNonQuery();
-                return i;
+                return command.ExecuteNonQuery();
             }
         }
 

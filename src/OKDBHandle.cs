@@ -124,8 +124,7 @@ namespace OKPlatform
             paras[1] = new SqlParameter("@UserID", wxUser.Id);
             paras[2] = new SqlParameter("@Token", strSession);
 
-            int count = DBHelper.ExecuteSPNoQuery(null, "UserAuthLoginUpdate", paras);
-            return count;
+            return DBHelper.ExecuteSPNoQuery(null, "UserAuthLoginUpdate", paras);
         }
 
 

@@ -27,12 +27,12 @@ namespace OKPlatform.Controllers
             //检查返回结果
             if (dtCategory != null && dtCategory.Rows.Count > 0)
             {
-                OKPlatform.Domain.Entity.StoreCategory[] catData = new OKPlatform.Domain.Entity.StoreCategory[dtCategory.Rows.Count];
+                StoreCategory[] catData = new StoreCategory[dtCategory.Rows.Count];
 
                 for (int i = 0; i < dtCategory.Rows.Count; i++)
                 {
                     DataRow row = dtCategory.Rows[i];
-                    OKPlatform.Domain.Entity.StoreCategory catInfo = new OKPlatform.Domain.Entity.StoreCategory();
+                    StoreCategory catInfo = new StoreCategory();
                     catInfo.id = Convert.ToInt32(row["id"]);
                     catInfo.name = row["name"].ToString();
                     catInfo.storeid = Convert.ToInt32(row["store_id"]);

@@ -63,7 +63,7 @@ namespace OKPlatform.Controllers
                     typeId = typeId,
                     price = goodsInfo.goodsattrs[typeId].price,
                     name = goodsInfo.goodsattrs[typeId].name,
-                    amount = (decimal)goodsInfo.goodsattrs[typeId].amount
+                    amount = goodsInfo.goodsattrs[typeId].amount
                 });
               
             }
